@@ -4,17 +4,14 @@ using System.Collections.Generic;
 using ColoringLuna;
 using ColoringLuna.Config;
 using ColoringLuna.Event;
-using DG.Tweening;
 using PaintCraftPro.SVGImporter;
 using pEventBus;
 using Toki.Tween;
 using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ToastPlugin;
-using UnityEngine.SceneManagement;
 using Image = UnityEngine.UI.Image;
 
 /// <summary>
