@@ -15,7 +15,7 @@ using UnityEngine.UI;
 /// </summary>
 public class Host
 {
-    public const float Frame = 1f / 60;
+    private const float Frame = 1f / 60;
 
     /// <summary>
     /// The settings rows in the order SettingsButton's tweens index them.
@@ -27,7 +27,7 @@ public class Host
         "horizontal7", "txt_epilogue"
     };
 
-    public static readonly string[] Canvases =
+    private static readonly string[] Canvases =
     {
         "SettingsCanvas", "Curtain", "SyncCanvas", "HowToPlayCanvas", "PrologueCanvas", "EpilogueCanvas"
     };
@@ -104,7 +104,7 @@ public class Host
         PlayerLoop.RunFrame(Frame);
     }
 
-    public static GameObject Make(string name, Transform parent)
+    private static GameObject Make(string name, Transform parent)
     {
         var go = new GameObject(name);
         go.transform.parent = parent;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using InfoDataType;
 using Xunit;
@@ -32,7 +33,7 @@ public class InfoDataTests
     }
 
     [Fact]
-    public void FromEncryptJsonDecryptsTheBase64AesText()
+    public void FromEncryptJsonDecryptsTheBase64AesTextAndRefusesNonAsciiBytes()
     {
         InfoData data = InfoData.FromEncryptJson(File.ReadAllBytes("Data/record.enc"));
 
@@ -41,5 +42,6 @@ public class InfoDataTests
         Assert.Equal(7, data.LastStage);
         Assert.Equal("c", data.ThumbnailName.Custom);
         Assert.Equal(256, data.ThumbnailSize.Height);
+        Assert.Throws<FormatException>(() => InfoData.FromEncryptJson(new byte[] { 0xC3, 0xA9, 0xC3, 0xA9 }));
     }
 }
