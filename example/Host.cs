@@ -37,7 +37,6 @@ public class Host
     public Host(string dataPath, bool selectView = false, bool sandbox = false)
     {
         PlayerLoop.Reset();
-        Directory.CreateDirectory(dataPath);
         Application.persistentDataPath = dataPath;
         PlayGamesPlatform.savedGamesFolder = Path.Combine(dataPath, "saved-games");
         AppContext.isSandbox = sandbox;
