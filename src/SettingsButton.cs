@@ -427,11 +427,11 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
                 {
                     if (success)
                     {
-                        // The "saved" toast is shown for any status the callback reports.
+                        // The "saved" toast is shown only when the write succeeds.
                         GameHelper.WriteCloudData(Application.persistentDataPath + "/" + AppContext.gameDataPath,
                             GameDataType.Serialize.ToJson(GameHelper.gameData), (status, metadata) =>
                             {
-                                ToastHelper.ShowToast(Localized.GetString("saved"));
+                                ToastHelper.ShowToast(Localized.GetString(status == SavedGameRequestStatus.Success ? "saved" : "please_try_again"));
                             });
                     }
                     else

@@ -1,5 +1,6 @@
 // Stand-in for the Google Play Games plug-in: sign-in and saved games. The player is signed in unless
 // signedIn is set false; saved games are files in savedGamesFolder, and one never written reads empty.
+// A write that the file system refuses reports InternalError.
 using System;
 using System.IO;
 using GooglePlayGames.BasicApi.SavedGame;
@@ -32,7 +33,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
     public enum SavedGameRequestStatus
     {
         Success,
-        AuthenticationError
+        AuthenticationError,
+        InternalError
     }
 
     public interface ISavedGameMetadata
@@ -54,13 +56,21 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
         public void Commit(ISavedGameMetadata game, byte[] data, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
+            SavedGameRequestStatus status = Status;
             if (PlayGamesPlatform.signedIn)
             {
-                Directory.CreateDirectory(PlayGamesPlatform.savedGamesFolder);
-                File.WriteAllBytes(PathOf(game), data);
+                try
+                {
+                    Directory.CreateDirectory(PlayGamesPlatform.savedGamesFolder);
+                    File.WriteAllBytes(PathOf(game), data);
+                }
+                catch (IOException)
+                {
+                    status = SavedGameRequestStatus.InternalError;
+                }
             }
 
-            callback(Status, game);
+            callback(status, game);
         }
 
         public void ReadBinaryData(ISavedGameMetadata game, Action<SavedGameRequestStatus, byte[]> callback)
