@@ -185,9 +185,9 @@ public class SettingsTests
         Assert.False(Shown("Curtain"));
         Run("network on", "signin off", "click txt_data_save", "wait 0.2");
         Assert.False(Shown("Curtain"));
+        Assert.False(File.Exists(CloudFile));
         File.WriteAllText(Path.GetDirectoryName(CloudFile), "");
         Run("signin on", "click txt_data_save", "wait 0.2");
-        Assert.False(File.Exists(CloudFile));
         Assert.Equal(new[] { "Please check the network status.", "Please try again.", "Please try again." },
             _toasts.ToString().Trim().Split(Environment.NewLine));
     }
