@@ -141,199 +141,198 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
         var easeOut = new ExponentialEaseOut();
         var easeOut2 = new ExponentialEaseOut();
         go = GameObject.Find("txt_sound");
-        // The outX values are the on-screen x targets for text rows. inX1 is the target for
-        // dividers. The negative values are off-screen exit positions. y is kept from the current
-        // local position.
-        float outX = 248, outX2=-1000, inX1 = 200, inX2=-1140;
+        // Each InX value is the on-screen x target of a text row or divider, and each OutX value its
+        // off-screen exit position. y is kept from the current local position.
+        float soundInX = 248, soundOutX=-1000, dividerInX = 200, dividerOutX=-1140;
         _txtRevealInTweens[0] = XTween.To(go,
             XHash.New
-                .AddPosition(outX, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(soundInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 1, easeOut).SetLock();
         // This row's out-slide uses the shortest duration, 0.15 s, because it is the last row to
         // leave the screen.
         _txtRevealOutTweens[16] = XTween.To(go,
             XHash.New
-                .AddPosition(outX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(soundOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 17, easeOut2).SetLock();
         _txtRevealTweens[0] = new TweenNode(_txtRevealInTweens[0], _txtRevealOutTweens[16]);
 
         go = GameObject.Find("horizontal1");
         _txtRevealInTweens[1] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 2, easeOut).SetLock();
         _txtRevealOutTweens[15] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 16, easeOut2).SetLock();
         _txtRevealTweens[1] = new TweenNode(_txtRevealInTweens[1], _txtRevealOutTweens[15]);
 
         go = GameObject.Find("txt_bgm1");
-        float outX3 = 285, outX4 = -960;
+        float textInX = 285, textOutX = -960;
         _txtRevealInTweens[2] = XTween.To(go,
             XHash.New
-                .AddPosition(outX3, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 3, easeOut).SetLock();
         _txtRevealOutTweens[14] = XTween.To(go,
             XHash.New
-                .AddPosition(outX4, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 15, easeOut2).SetLock();
         _txtRevealTweens[2] = new TweenNode(_txtRevealInTweens[2], _txtRevealOutTweens[14]);
 
         go = GameObject.Find("txt_bgm2");
         _txtRevealInTweens[3] = XTween.To(go,
             XHash.New
-                .AddPosition(outX3, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 4, easeOut).SetLock();
         _txtRevealOutTweens[13] = XTween.To(go,
             XHash.New
-                .AddPosition(outX4, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 14, easeOut2).SetLock();
         _txtRevealTweens[3] = new TweenNode(_txtRevealInTweens[3], _txtRevealOutTweens[13]);
 
         go = GameObject.Find("txt_bgm3");
         _txtRevealInTweens[4] = XTween.To(go,
             XHash.New
-                .AddPosition(outX3, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 5, easeOut).SetLock();
         _txtRevealOutTweens[12] = XTween.To(go,
             XHash.New
-                .AddPosition(outX4, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 13, easeOut2).SetLock();
         _txtRevealTweens[4] = new TweenNode(_txtRevealInTweens[4], _txtRevealOutTweens[12]);
 
         go = GameObject.Find("horizontal2");
         _txtRevealInTweens[5] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 6, easeOut).SetLock();
         _txtRevealOutTweens[11] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 12, easeOut2).SetLock();
         _txtRevealTweens[5] = new TweenNode(_txtRevealInTweens[5], _txtRevealOutTweens[11]);
 
         go = GameObject.Find("txt_vibration");
-        float outX5 = 240, outX6 = -1025;
+        float vibrationInX = 240, vibrationOutX = -1025;
         _txtRevealInTweens[6] = XTween.To(go,
             XHash.New
-                .AddPosition(outX5, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(vibrationInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 7, easeOut).SetLock();
         _txtRevealOutTweens[10] = XTween.To(go,
             XHash.New
-                .AddPosition(outX6, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(vibrationOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 11, easeOut2).SetLock();
         _txtRevealTweens[6] = new TweenNode(_txtRevealInTweens[6], _txtRevealOutTweens[10]);
 
         go = GameObject.Find("horizontal3");
         _txtRevealInTweens[7] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 8, easeOut).SetLock();
         _txtRevealOutTweens[9] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 10, easeOut2).SetLock();
         _txtRevealTweens[7] = new TweenNode(_txtRevealInTweens[7], _txtRevealOutTweens[9]);
 
         go = GameObject.Find("txt_data_save");
         _txtRevealInTweens[8] = XTween.To(go,
             XHash.New
-                .AddPosition(outX3, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 9, easeOut).SetLock();
         _txtRevealOutTweens[8] = XTween.To(go,
             XHash.New
-                .AddPosition(outX4, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 9, easeOut2).SetLock();
         _txtRevealTweens[8] = new TweenNode(_txtRevealInTweens[8], _txtRevealOutTweens[8]);
 
         go = GameObject.Find("horizontal4");
         _txtRevealInTweens[9] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 10, easeOut).SetLock();
         _txtRevealOutTweens[7] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 8, easeOut2).SetLock();
         _txtRevealTweens[9] = new TweenNode(_txtRevealInTweens[9], _txtRevealOutTweens[7]);
 
         go = GameObject.Find("txt_data_load");
         _txtRevealInTweens[10] = XTween.To(go,
             XHash.New
-                .AddPosition(outX3, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 11, easeOut).SetLock();
         _txtRevealOutTweens[6] = XTween.To(go,
             XHash.New
-                .AddPosition(outX4, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 7, easeOut2).SetLock();
         _txtRevealTweens[10] = new TweenNode(_txtRevealInTweens[10], _txtRevealOutTweens[6]);
 
         go = GameObject.Find("horizontal5");
         _txtRevealInTweens[11] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 12, easeOut).SetLock();
         _txtRevealOutTweens[5] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 6, easeOut2).SetLock();
         _txtRevealTweens[11] = new TweenNode(_txtRevealInTweens[11], _txtRevealOutTweens[5]);
 
         go = GameObject.Find("txt_how_to");
-        float outX7 = 205, outX8 = -1050;
+        float howToInX = 205, howToOutX = -1050;
         _txtRevealInTweens[12] = XTween.To(go,
             XHash.New
-                .AddPosition(outX7, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(howToInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 13, easeOut).SetLock();
         _txtRevealOutTweens[4] = XTween.To(go,
             XHash.New
-                .AddPosition(outX8, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(howToOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 5, easeOut2).SetLock();
         _txtRevealTweens[12] = new TweenNode(_txtRevealInTweens[12], _txtRevealOutTweens[4]);
 
         go = GameObject.Find("horizontal6");
         _txtRevealInTweens[13] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 14, easeOut).SetLock();
         _txtRevealOutTweens[3] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 4, easeOut2).SetLock();
         _txtRevealTweens[13] = new TweenNode(_txtRevealInTweens[13], _txtRevealOutTweens[3]);
 
         go = GameObject.Find("txt_prologue");
-        float outX9 = 265, outX10 = -980;
+        float prologueInX = 265, prologueOutX = -980;
         _txtRevealInTweens[14] = XTween.To(go,
             XHash.New
-                .AddPosition(outX9, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(prologueInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 15, easeOut).SetLock();
         _txtRevealOutTweens[2] = XTween.To(go,
             XHash.New
-                .AddPosition(outX10, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(prologueOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 3, easeOut2).SetLock();
         _txtRevealTweens[14] = new TweenNode(_txtRevealInTweens[14], _txtRevealOutTweens[2]);
 
         go = GameObject.Find("horizontal7");
         _txtRevealInTweens[15] = XTween.To(go,
             XHash.New
-                .AddPosition(inX1, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 16, easeOut).SetLock();
         _txtRevealOutTweens[1] = XTween.To(go,
             XHash.New
-                .AddPosition(inX2, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(dividerOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 2, easeOut2).SetLock();
         _txtRevealTweens[15] = new TweenNode(_txtRevealInTweens[15], _txtRevealOutTweens[1]);
 
         go = GameObject.Find("txt_epilogue");
         _txtRevealInTweens[16] = XTween.To(go,
             XHash.New
-                .AddPosition(outX3, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textInX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 17, easeOut).SetLock();
         _txtRevealOutTweens[0] = XTween.To(go,
             XHash.New
-                .AddPosition(outX4, go.GetComponent<RectTransform>().localPosition.y)
+                .AddPosition(textOutX, go.GetComponent<RectTransform>().localPosition.y)
             , _duration - _time * 1, easeOut2).SetLock();
         _txtRevealTweens[16] = new TweenNode(_txtRevealInTweens[16], _txtRevealOutTweens[0]);
 
