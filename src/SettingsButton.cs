@@ -342,11 +342,11 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
         {
             if (isClicked)
             {
-                PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), false);
+                PlayTxtRevealTweens(_txtRevealTweens.GetEnumerator(), false);
             }
             else
             {
-                PlayTxtTweens2(_txtRevealTweens.GetEnumerator(), true);
+                PlayTxtRevealTweens(_txtRevealTweens.GetEnumerator(), true);
             }
         });
 
@@ -830,7 +830,7 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     /// With _time 0.05, row 0 opens when the line is between 0.05 and 0.15, and closes when it is
     /// between 0.95 and 1.05.
     /// </summary>
-    private void PlayTxtTween2(IXTween observerTween, TweenNode tweenNode, float pos, bool isReverse)
+    private void PlayTxtRevealTween(IXTween observerTween, TweenNode tweenNode, float pos, bool isReverse)
     {
         if (!isReverse)
         {
@@ -843,20 +843,19 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
                 {
                     // If the opposite slide was still running, it is stopped. The new slide then
                     // starts from 1 - min(position, 1), so a fresh slide starts at 0.
-                    var speed = 1f;
+                    var position = 1f;
                     if (tweenNode.reverseTween.IsPlaying)
                     {
                         tweenNode.reverseTween.Stop();
-                        speed = Mathf.Min(tweenNode.tween.Position, speed);
+                        position = Mathf.Min(tweenNode.tween.Position, position);
                     }
 
                     // This skips the in-slide only when the out-slide has been launched and sits
                     // at position 0.
                     if (!tweenNode.reverseTween.IsLaunched || tweenNode.reverseTween.Position != 0)
                     {
-                        var action = 1f - speed;
                         tweenNode.tween.SetLaunched(true);
-                        tweenNode.tween.Play(action);
+                        tweenNode.tween.Play(1f - position);
                     }
                 }
             }
@@ -867,23 +866,21 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
             {
                 if (!tweenNode.reverseTween.IsPlaying)
                 {
-                    var speed = 1f;
+                    var position = 1f;
                     if (tweenNode.tween.IsPlaying)
                     {
                         tweenNode.tween.Stop();
-                        speed = Mathf.Min(tweenNode.reverseTween.Position, speed);
+                        position = Mathf.Min(tweenNode.reverseTween.Position, position);
                     }
 
                     if (!tweenNode.tween.IsLaunched || tweenNode.tween.Position != 0)
                     {
-                        var action = 1f - speed;
-
                         // An out-slide plays only if its in-slide was launched earlier. This stops
                         // rows from sliding out on the first close when they never slid in.
                         if (tweenNode.tween.IsLaunched)
                         {
                             tweenNode.reverseTween.SetLaunched(true);
-                            tweenNode.reverseTween.Play(action);
+                            tweenNode.reverseTween.Play(1f - position);
                         }
                     }
                 }
@@ -895,13 +892,13 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
     /// The index into _txtRevealTweens sets each row's threshold as (idx + 1) * _time. Row 0 opens
     /// at 0.05 and row 16 at 0.85, so the rows cascade while the line tween runs.
     /// </summary>
-    private void PlayTxtTweens2(IEnumerator tweens, bool isReverse)
+    private void PlayTxtRevealTweens(IEnumerator tweens, bool isReverse)
     {
         var idx = 0;
         while (tweens.MoveNext())
         {
             var tweenNode = (TweenNode)tweens.Current;
-            PlayTxtTween2(_lineTween, tweenNode, (idx + 1) * _time, isReverse);
+            PlayTxtRevealTween(_lineTween, tweenNode, (idx + 1) * _time, isReverse);
             idx++;
         }
     }
