@@ -799,15 +799,12 @@ public class SettingsButton : MonoBehaviour, IPointerClickHandler
             if (tween.IsPlaying)
             {
                 tween.Stop();
-                var position = tween.Position;
                 return;
             }
         }
         else if (observerTween.Position > pos && tween.IsPlaying)
         {
-            var playing = linkedTween.IsPlaying;
             linkedTween.Stop();
-            var position = linkedTween.Position;
         }
     }
 
