@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the settings jobs rest on.
+/// The rules the settings panel rests on.
 /// </summary>
 public class RulesTests
 {

@@ -15,7 +15,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The settings jobs, run through the host's scene and frame loop.
+/// The settings panel and its rows, run through the host's scene and frame loop.
 /// </summary>
 public class SettingsTests
 {
