@@ -1,8 +1,8 @@
-// Stand-in for the SVG importer and its rasteriser (a renderer, not rebuilt): an asset holds the SVG
-// text, a renderer holds its layer colours, and rasterising gives a blank texture of the SVG's size.
+// Stand-in for the SVG importer and its rasteriser (a renderer, not rebuilt): an asset holds its SVG
+// file's path, a renderer holds its layer colours, and rasterising gives a blank texture of the SVG's
+// size.
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Xml.Linq;
 using UnityEngine;
 
@@ -14,7 +14,7 @@ namespace SVGImporter
 
         internal override void Read(string file)
         {
-            svgFile = File.ReadAllText(file);
+            svgFile = file;
         }
     }
 
@@ -30,9 +30,9 @@ namespace PaintCraftPro.SVGImporter
 {
     public static class SVGImporterUtil
     {
-        public static void GetTextures2(string svgFile, Mesh mesh, out Texture2D texture, int antialiasing, int padding, FilterMode filterMode)
+        public static void GetTextures2(string svgFilePath, Mesh mesh, out Texture2D texture, int antialiasing, int padding, FilterMode filterMode)
         {
-            XElement svg = XDocument.Parse(svgFile).Root;
+            XElement svg = XDocument.Load(svgFilePath).Root;
             texture = new Texture2D(int.Parse(svg.Attribute("width").Value, CultureInfo.InvariantCulture),
                 int.Parse(svg.Attribute("height").Value, CultureInfo.InvariantCulture));
         }
